@@ -24,5 +24,9 @@ CREATE TABLE jr_userJobRole (userId TEXT PRIMARY KEY, jobRoleId TEXT NOT NULL);
 CREATE TABLE hr_membershipHistory (memberId TEXT NOT NULL, groupId TEXT NOT NULL, startDate DATETIME, endDate DATETIME);
 
 -- Competency assessments, frameworks, evidence, courses, categories, training records
+-- (end of competency assessments ... training records)
+
+
 
 -- Teams, visibility rules, subscriptions, accounts
+-- (end of teams ... accounts)
