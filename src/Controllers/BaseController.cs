@@ -6,34 +6,33 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
 using System.Web.Mvc;
-using MKM.Courses.Domain;
-using MKM.Data;
-using MKM.Database.DAO.Components.Teams.Models;
-using MKM.Evidence.Domain;
-using MKM.Library.Domain;
-using MKM.Library.Domain.Hierarchy;
-using MKM.PDL.CompetencyAssessment.Domain;
-using MKM.PDL.EvidenceManager.Dao;
-using MKM.PDL.EvidenceManager.Domain;
-using MKM.PDL.InputOutput.Domain;
-using MKM.PDL.JobRoles;
-using MKM.PDL.Organisations.Domain;
-using MKM.PDL.Payments.Domain;
-using MKM.PDL.SkillsRecord.Dao;
-using MKM.PDL.SkillsRecord.Domain;
-using MKM.PDL.SkillsRecord.Domain.Contracts;
-using MKM.PDL.SkillsRecord.Domain.Metadata;
-using MKM.PDL.SkillsRecord.Domain.OrganisationProviders;
-using MKM.PDL.TrainingManager.Domain;
-using MKM.PDL.Users.Domain;
-using MKM.Person.Domain;
+using SYNEMEX.Courses.Domain;
+using SYNEMEX.Data;
+using SYNEMEX.Database.DAO.Components.Teams.Models;
+using SYNEMEX.Evidence.Domain;
+using SYNEMEX.Library.Domain;
+using SYNEMEX.PDL.CompetencyAssessment.Domain;
+using SYNEMEX.PDL.EvidenceManager.Dao;
+using SYNEMEX.PDL.EvidenceManager.Domain;
+using SYNEMEX.PDL.InputOutput.Domain;
+using SYNEMEX.PDL.JobRoles;
+using SYNEMEX.PDL.Organisations.Domain;
+using SYNEMEX.PDL.Payments.Domain;
+using SYNEMEX.PDL.SkillsRecord.Dao;
+using SYNEMEX.PDL.SkillsRecord.Domain;
+using SYNEMEX.PDL.SkillsRecord.Domain.Contracts;
+using SYNEMEX.PDL.SkillsRecord.Domain.Metadata;
+using SYNEMEX.PDL.SkillsRecord.Domain.OrganisationProviders;
+using SYNEMEX.PDL.TrainingManager.Domain;
+using SYNEMEX.PDL.Users.Domain;
+using SYNEMEX.Person.Domain;
 using SkillsRecord.Resources;
 using SkillsRecord.ViewModels;
 using SkillsRecord.ViewModels.CompetencyAssessments;
 using SkillsRecord.ViewModels.SearchResults;
 using TrainingManager.Controllers.TrainingManager;
 using TrainingManager.ViewModels;
-using User = MKM.PDL.Users.Domain.User;
+using User = SYNEMEX.PDL.Users.Domain.User;
 using UserViewModel = SkillsRecord.ViewModels.UserViewModel;
 
 namespace SkillsRecord.Controllers
@@ -411,7 +410,7 @@ namespace SkillsRecord.Controllers
 		/// </param>
 		/// <returns>
 		/// </returns>
-		private FrameworkViewModel GetFrameworkViewModel( Guid assessmentId, MKM.Database.DAO.Components.FrameworkManager.Models.FrameworkTemplate frameworkTemplate )
+		private FrameworkViewModel GetFrameworkViewModel( Guid assessmentId, SYNEMEX.Database.DAO.Components.FrameworkManager.Models.FrameworkTemplate frameworkTemplate )
 		{
 			return new FrameworkViewModel
 				       {
@@ -940,7 +939,7 @@ namespace SkillsRecord.Controllers
 			}
 
 			var usersByUserName = User.Identity.Name;
-			var user = MKM.PDL.Users.Domain.User.GetByUserName( usersByUserName );
+			var user = SYNEMEX.PDL.Users.Domain.User.GetByUserName( usersByUserName );
 			searchResultsViewModel.SearchViewModel.OrganisationsForUser = OrganisationsProvider.GetOrganisationAndChildrenForUser( user );
 			searchResultsViewModel.SearchViewModel.SetOrganisationsSelectList();
 			searchResultsViewModel.SearchViewModel.TeamsForUser = TeamsProvider.GetTeamsForViewerUser( user );
@@ -1006,7 +1005,7 @@ namespace SkillsRecord.Controllers
 
 			List<UserViewModel> users = new List<UserViewModel>();
 
-			using( var connection = MKM.Library.DAO.MsSQL.AbstractDatabaseUtils.CreateOpenConnection( "defaultDatabase" ) )
+			using( var connection = SYNEMEX.Library.DAO.MsSQL.AbstractDatabaseUtils.CreateOpenConnection( "defaultDatabase" ) )
 			using( var sqlCommand = connection.CreateCommand() )
 			{
 				sqlCommand.Connection = connection;
@@ -1779,7 +1778,7 @@ where um.metaValue is null {0} {1}
 			else
 			{
 				var usersByUserName = User.Identity.Name;
-				var user = MKM.PDL.Users.Domain.User.GetByUserName( usersByUserName );
+				var user = SYNEMEX.PDL.Users.Domain.User.GetByUserName( usersByUserName );
 				var organisationAndChildrenForUser = OrganisationsProvider.GetOrganisationAndChildrenForUser( user );
 
 				if( viewModel.SearchViewModel.OrganisationsForUser == null )
@@ -1857,7 +1856,7 @@ where um.metaValue is null {0} {1}
 		{
 			if( userId != Guid.Empty && admin != null )
 			{
-				var user = MKM.PDL.Users.Domain.User.GetById( userId );
+				var user = SYNEMEX.PDL.Users.Domain.User.GetById( userId );
 
 				return UserBelongsToAdminsOrg( user, admin );
 			}
@@ -2355,8 +2354,8 @@ order by UpTree.Level desc
 
 		#region Evidence Library Objects
 
-		protected MKM.PDL.EvidenceManager.Dao.EvidenceManagerContext EvidenceManagerContext =
-			new MKM.PDL.EvidenceManager.Dao.EvidenceManagerContext();
+		protected SYNEMEX.PDL.EvidenceManager.Dao.EvidenceManagerContext EvidenceManagerContext =
+			new SYNEMEX.PDL.EvidenceManager.Dao.EvidenceManagerContext();
 
 		#endregion
 

@@ -10,9 +10,7 @@ namespace SkillsRecord.Controllers {
     using SYNEMEX.Categories.Domain;
     using SYNEMEX.Courses.Domain;
     using SYNEMEX.Database.DAO.Components.Teams.Models;
-    using SYNEMEX.Database.DAO.Components.UserStore.Model;
     using SYNEMEX.Evidence.Domain;
-    using SYNEMEX.Library.Common;
     using SYNEMEX.PDL.InputOutput.Domain;
     using SYNEMEX.PDL.Organisations.Domain;
     using SYNEMEX.PDL.SkillsRecord.Dao;
@@ -21,17 +19,14 @@ namespace SkillsRecord.Controllers {
     using SYNEMEX.PDL.TrainingManager.Domain;
     using SYNEMEX.PDL.Users.Domain;
     using SYNEMEX.HistoryRecords;
-    using MVC.Search.Utilities;
     using Newtonsoft.Json;
     using MoreLinq;
-    using PagedList;
-    using SkillsRecord.SYNEMEXLocalisation;
     using SkillsRecord.Models;
     using SkillsRecord.ViewModels;
     using SkillsRecord.ViewModels.CompetencyAssessments;
     using SkillsRecord.ViewModels.SearchResults;
     using SkillsRecord.ViewModels.TrainingStatus;
-    using TeamsProvider = SkillsRecord.Models.TeamsProvider;
+    using TeamsProvider = SYNEMEX.PDL.SkillsRecord.Domain.TeamProviders.TeamsWithVisibilityRules;
     using TrainingManager.ViewModels;
     using SYNEMEX.Database.DAO.Components.Teams;
 
@@ -162,7 +157,8 @@ namespace SkillsRecord.Controllers {
 
                 SkillsRecordResultsViewModel rvm = new SkillsRecordResultsViewModel
                 {
-                    TeamView = teams
+                    TeamView = teams,
+                    IsIndividualContractor = isAnIndividualContractor
                 };
                 ViewBag.TeamsView = teams;
 
@@ -279,12 +275,7 @@ namespace SkillsRecord.Controllers {
 
                 bool userIsContractor = viewModel.UserViewModel.IsAnIndividualContractor;
 
-                if (!userIsContractor)
-                {
-                    // Set content setting statuses
-                    viewModel = CheckContentSettingsStatuses(viewModel);
-                }
-                else
+                if (userIsContractor)
                 {
                     if (usersOrganisation != null)
                     {
@@ -304,6 +295,12 @@ namespace SkillsRecord.Controllers {
                     bool applyVisibilityRules = viewModel.TeamView || !userIsContractor;
                     viewModel = SetVisibilitySettingsIfRequired(viewModel, applyVisibilityRules, user, adminUser,
                                                                 userBelongsToAdminsOrg);
+                }
+
+                if (!userIsContractor)
+                {
+                    // Set content setting statuses
+                    viewModel = CheckContentSettingsStatuses(viewModel);
                 }
 
                 viewModel = SetupSkillsRecordResultsViewModel(viewModel, user);
@@ -383,11 +380,6 @@ namespace SkillsRecord.Controllers {
                 viewModel.Organisation = OrganisationsProvider.GetUsersOrganisation(user);
                 viewModel.UserOrganisation = viewModel.Organisation;
 
-                viewModel = SetupSkillsRecordResultsViewModel(viewModel, user);
-
-                // Training Requirements Tab
-                SetUpRequirementsTab(viewModel);
-
                 if (!viewModel.UserViewModel.IsAnIndividualContractor)
                 {
                     // Set content setting statuses
@@ -397,6 +389,11 @@ namespace SkillsRecord.Controllers {
                 {
                     viewModel = SetHasAssessmentsAndTraining(viewModel, true, true);
                 }
+
+                viewModel = SetupSkillsRecordResultsViewModel(viewModel, user);
+
+                // Training Requirements Tab
+                SetUpRequirementsTab(viewModel);
             }
 
             ViewBag.EvidenceBookPaginationTriggered = evidenceBookPaginationTriggered;
@@ -452,6 +449,10 @@ namespace SkillsRecord.Controllers {
 
             bool userBelongsToAdminsOrg = UserBelongsToAdminsOrg(userId, rvm.CurrentAdminUser);
             rvm = SetVisibilitySettingsIfRequired(rvm, teams, user, rvm.CurrentAdminUser, userBelongsToAdminsOrg);
+            if (!rvm.UserViewModel.IsAnIndividualContractor)
+            {
+                rvm = CheckContentSettingsStatuses(rvm);
+            }
 
             rvm = SetupSkillsRecordResultsViewModel(rvm, user);
 
@@ -724,9 +725,9 @@ namespace SkillsRecord.Controllers {
         {
             viewModel.TrainingRecordsResultsViewModel = new TrainingRecordsResultsViewModel
                 {
-                    SelectedOrderTrainingRecordsByValue = TrainingRecordsResultsViewModel.OrderTrainingRecordsByValue.CourseTitle,
+                    SelectedOrderTrainingRecordsByValue = TrainingRecordsResultsViewModel.OrderTrainingRecordsByValue.title,
                     SelectedSortTrainingRecordsBy = "All",
-                    SelectedSortTrainingRecordsDirectionValue = TrainingRecordsResultsViewModel.SortTrainingRecordsDirectionValue.Ascending
+                    SelectedSortTrainingRecordsDirectionValue = TrainingRecordsResultsViewModel.SortTrainingRecordsDirectionValue.ascending
                 };
 
             return viewModel;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using SYNEMEX.Database.DAO.Components.Teams.Models;
-using SYNEMEX.Database.DAO.Extensions;
 using SYNEMEX.HistoryRecords.Domain;
 using SYNEMEX.Library.Domain;
 using SYNEMEX.Person.Domain;

@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using SYNEMEX.HistoryRecords.Models;
-using SYNEMEX.JALNEBEX.CompetencyAssessment.Domain;
-using SYNEMEX.JALNEBEX.EvidenceManager.Domain;
-using SYNEMEX.JALNEBEX.Organisations.Domain;
-using SYNEMEX.JALNEBEX.SkillsRecord.Dao;
+using SYNEMEX.PDL.CompetencyAssessment.Domain;
+using SYNEMEX.PDL.EvidenceManager.Domain;
+using SYNEMEX.PDL.Organisations.Domain;
+using SYNEMEX.PDL.SkillsRecord.Dao;
 
 namespace SkillsRecord.ViewModels.CompetencyAssessments
 {

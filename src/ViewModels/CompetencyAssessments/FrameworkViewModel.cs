@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using SYNEMEX.Categories.Domain;
 using SYNEMEX.Database.DAO.Components.FrameworkManager.Models;
-using SYNEMEX.JALNEBEX.CompetencyAssessment.Domain;
-using SYNEMEX.JALNEBEX.SkillsRecord.Dao;
+using SYNEMEX.PDL.CompetencyAssessment.Domain;
+using SYNEMEX.PDL.SkillsRecord.Dao;
 
 namespace SkillsRecord.ViewModels.CompetencyAssessments
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using SYNEMEX.HistoryRecords.Models;
-using SYNEMEX.JALNEBEX.SkillsRecord.Domain;
+using SYNEMEX.PDL.SkillsRecord.Domain;
 
 namespace SkillsRecord.ViewModels.SearchResults
 {

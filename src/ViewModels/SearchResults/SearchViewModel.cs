@@ -7,9 +7,9 @@ using System.Web.Mvc;
 using System.Web.UI.WebControls;
 
 using SYNEMEX.Database.DAO.Components.Teams.Models;
-using SYNEMEX.JALNEBEX.Organisations.Domain;
-using SYNEMEX.JALNEBEX.SkillsRecord.Domain.TeamProviders;
-using SYNEMEX.JALNEBEX.Users.Domain;
+using SYNEMEX.PDL.Organisations.Domain;
+using SYNEMEX.PDL.SkillsRecord.Domain.TeamProviders;
+using SYNEMEX.PDL.Users.Domain;
 
 namespace SkillsRecord.ViewModels.SearchResults
 {

@@ -1,4 +1,4 @@
-using SYNEMEX.JALNEBEX.SkillsRecord.Domain;
+using SYNEMEX.PDL.SkillsRecord.Domain;
 using SkillsRecord.Models;
 
 namespace SkillsRecord.ViewModels.TrainingRecord

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="SkillsRecord.MvcApplication" Language="C#" %>
