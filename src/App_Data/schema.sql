@@ -29,4 +29,10 @@ CREATE TABLE hr_membershipHistory (memberId TEXT NOT NULL, groupId TEXT NOT NULL
 
 
 -- Teams, visibility rules, subscriptions, accounts
+CREATE TABLE tm_team (teamId TEXT PRIMARY KEY, name TEXT NOT NULL, organisationId TEXT, ownerUserId TEXT, individualPool INTEGER NOT NULL DEFAULT 0, summaryViewsOnly INTEGER NOT NULL DEFAULT 0);
+CREATE TABLE tm_teamMember (teamId TEXT NOT NULL, userId TEXT NOT NULL, PRIMARY KEY (teamId, userId));
+CREATE TABLE tm_viewer (teamId TEXT NOT NULL, userId TEXT NOT NULL, competence INTEGER NOT NULL DEFAULT 0, training INTEGER NOT NULL DEFAULT 0, profiles INTEGER NOT NULL DEFAULT 0, PRIMARY KEY (teamId, userId));
+CREATE TABLE usr_lineManager (managerId TEXT NOT NULL, userId TEXT NOT NULL, PRIMARY KEY (managerId, userId));
+CREATE TABLE sub_subscription (userId TEXT NOT NULL, expiry DATETIME NOT NULL);
+CREATE TABLE acc_readOnlyUser (organisationId TEXT NOT NULL, userId TEXT NOT NULL, PRIMARY KEY (organisationId, userId));
 -- (end of teams ... accounts)
