@@ -24,6 +24,23 @@ CREATE TABLE jr_userJobRole (userId TEXT PRIMARY KEY, jobRoleId TEXT NOT NULL);
 CREATE TABLE hr_membershipHistory (memberId TEXT NOT NULL, groupId TEXT NOT NULL, startDate DATETIME, endDate DATETIME);
 
 -- Competency assessments, frameworks, evidence, courses, categories, training records
+CREATE TABLE fm_frameworkTemplate (frameworkId TEXT PRIMARY KEY, name TEXT NOT NULL);
+CREATE TABLE fm_competency (competencyId TEXT PRIMARY KEY, frameworkId TEXT NOT NULL, name TEXT NOT NULL, categoryId TEXT, parentId TEXT, description TEXT);
+CREATE TABLE fm_targetCriteria (frameworkId TEXT NOT NULL, competencyId TEXT NOT NULL, target INTEGER NOT NULL, PRIMARY KEY (frameworkId, competencyId));
+CREATE TABLE ca_assessmentTemplate (assessmentTemplateId TEXT PRIMARY KEY, name TEXT NOT NULL, updated DATETIME, frameworkId TEXT, organisationId TEXT NOT NULL,
+  disciplineExpert INTEGER NOT NULL DEFAULT 0, jointReview INTEGER NOT NULL DEFAULT 0, reviewer INTEGER NOT NULL DEFAULT 0, templateType TEXT NOT NULL DEFAULT 'Personal');
+CREATE TABLE ca_assessmentGroup (assessmentGroupId TEXT PRIMARY KEY, assessmentTemplateId TEXT NOT NULL, userId TEXT NOT NULL, status TEXT NOT NULL DEFAULT 'InProgress');
+CREATE TABLE ca_assessment (assessmentId TEXT PRIMARY KEY, assessmentGroupId TEXT NOT NULL, lastDateUpdated DATETIME);
+CREATE TABLE ca_assessmentCompetency (assessmentId TEXT NOT NULL, competencyId TEXT NOT NULL, score INTEGER, PRIMARY KEY (assessmentId, competencyId));
+CREATE TABLE ca_assessmentCriteria (score INTEGER PRIMARY KEY, label TEXT NOT NULL);
+CREATE TABLE ct_category (categoryId TEXT PRIMARY KEY, name TEXT NOT NULL, parentId TEXT);
+CREATE TABLE cour_course (courseId TEXT PRIMARY KEY, title TEXT NOT NULL, description TEXT, expiryPeriodUnit TEXT, expiryPeriodValue INTEGER, organisationId TEXT NOT NULL);
+CREATE TABLE ev_evidenceRecord (evidenceRecordId TEXT PRIMARY KEY, name TEXT NOT NULL, completedDate DATETIME, recordType TEXT NOT NULL, recordCreatedDate DATETIME, source TEXT,
+  ownerId TEXT NOT NULL, createdByUserId TEXT, expiryDate DATETIME, description TEXT, externalIdentifier TEXT, isAccredited INTEGER NOT NULL DEFAULT 0,
+  isActive INTEGER NOT NULL DEFAULT 1, isVerified INTEGER NOT NULL DEFAULT 0, organisationId TEXT NOT NULL);
+CREATE INDEX ix_evidenceRecord_owner ON ev_evidenceRecord (ownerId);
+CREATE TABLE em_evidenceItem (evidenceItemId TEXT PRIMARY KEY, name TEXT, resourceId TEXT);
+CREATE TABLE em_evidenceResponse (evidenceResponseId TEXT PRIMARY KEY, objectId TEXT NOT NULL, evidenceId TEXT NOT NULL);
 -- (end of competency assessments ... training records)
 
 

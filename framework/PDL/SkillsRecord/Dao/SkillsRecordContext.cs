@@ -11,7 +11,7 @@ namespace SYNEMEX.PDL.SkillsRecord.Dao
 	{
 		static SkillsRecordContext()
 		{
-			Database.SetInitializer<SkillsRecordContext>( null );
+			System.Data.Entity.Database.SetInitializer<SkillsRecordContext>( null );
 		}
 
 		/// <summary>
