@@ -36,9 +36,9 @@ namespace SkillsRecord
             IoC.Register<IContentSettingsProvider, ContentSettingsProvider>();
             IoC.Register<ISkillsRecordSubscriptionProvider, SkillsRecordSubscriptionProvider>();
             IoC.Register<IAccountProvider, AccountProvider>();
-            IoC.Register<ITrainingCategoriesProvider, TrainingCategoriesProvider>();
-            IoC.Register<ITrainingCoursesProvider, TrainingCoursesProvider>();
-            IoC.Register<ITrainingRecordsProvider, TrainingRecordsProvider>();
+            IoC.Register<ITrainingCategoriesProvider, SqlTrainingCategoriesProvider>();
+            IoC.Register<ITrainingCoursesProvider, SqlTrainingCoursesProvider>();
+            IoC.Register<ITrainingRecordsProvider, SqlTrainingRecordsProvider>();
         }
 
         /// <summary>
