@@ -92,6 +92,7 @@ namespace SkillsRecord.Tests
 			Exec( "UPDATE aspnet_Membership SET IsApproved = 0 WHERE UserId = @id", "@id", ina );
 			Add( "olly", Data.User( "olly", "Olly", "Other", other ) );
 			Add( "oscar", Data.User( "oscar", "Oscar", "Other", other, "BR_SkillsPassportsAccess" ) );
+			for( var i = 1; i <= 11; i++ ) Data.User( "pat" + i, "Pat", "Page" + i.ToString( "00" ), other );
 			foreach( var contractor in new[] { "carl", "nina" } )
 			{
 				var id = Add( contractor, Data.User( contractor, contractor == "carl" ? "Carl" : "Nina", "Archer", null, "BR_Individual", "BR_MySkillsPassportAccess" ) );

@@ -1,3 +1,5 @@
+using System;
+using System.Linq;
 using System.Net;
 using Xunit;
 
@@ -16,6 +18,13 @@ namespace SkillsRecord.Tests
 			_site = site;
 		}
 
+		/// <summary>Posts the search form of the search page with the fields given, after reading the page.</summary>
+		public static Page Search( Browser browser, params string[] fields )
+		{
+			browser.Get( "/SkillsRecord" );
+			return browser.Post( "/SkillsRecord/SearchResults", new[] { "SearchViewModel.SearchEmployees", "true", "SearchViewModel.SearchContractors", "true", "SearchViewModel.GetChildOrgs", "true" }.Concat( fields ).ToArray() );
+		}
+
 		[Fact]
 		public void SignInLandsOnTheSearchPage()
 		{
@@ -29,40 +38,112 @@ namespace SkillsRecord.Tests
 		}
 
 		[Fact]
-		public void SearchPageListsTheOrganisationAndItsChildrenIndented()
+		public void SearchPageOffersTheOrganisationAndItsChildrenTheirTeamsToTeamViewersAndSendsOthersToTheirRecord()
 		{
 			var page = _site.SignIn( "admin" ).Get( "/SkillsRecord" );
-			Assert.Contains( "Acme Group", page.Text );
-			Assert.Contains( "-- North Region", page.Text );
-			Assert.Contains( "-- -- Leeds Site", page.Text );
+			Assert.Contains( "Acme Group -- North Region -- -- Leeds Site", page.Text );
+			Assert.Contains( "name=\"__RequestVerificationToken\"", page.Body );
+			var teams = _site.SignIn( "vic" ).Get( "/SkillsRecord" );
+			Assert.Contains( "All my teams Alpha Beta", teams.Text );
+			Assert.DoesNotContain( "Acme Group", teams.Text );
+			Assert.Equal( "/SkillsRecord/Details/" + _site["olly"], _site.SignIn( "olly" ).Get( "/SkillsRecord" ).Location );
 		}
 
 		[Fact]
 		public void SearchByNameListsTheMatchingPeopleOfTheOrganisationAndItsChildren()
 		{
-			var browser = _site.SignIn( "admin" );
-			browser.Get( "/SkillsRecord" );
-			var page = browser.Post( "/SkillsRecord/SearchResults", "SearchViewModel.SelectedOrganisation", _site["Acme Group"].ToString(), "SearchViewModel.GetChildOrgs", "true",
-				"SearchViewModel.SearchTerm", "archer", "SearchViewModel.SearchEmployees", "true", "SearchViewModel.SearchContractors", "true", "SearchViewModel.SelectedSortByType", "FirstName", "PageNumber", "1" );
-			Assert.Contains( "Ann Archer", page.Text );
-			Assert.Contains( "Carl Archer", page.Text );
+			var page = Search( _site.SignIn( "admin" ), "SearchViewModel.SelectedOrganisation", _site["Acme Group"].ToString(), "SearchViewModel.SearchTerm", "archer" );
+			Assert.Contains( "3 result(s) Name Organisation Type Ann Archer Leeds Site Employee Carl Archer Leeds Site Contractor Ina Archer", page.Text );
+			Assert.Contains( "/SkillsRecord/Details/" + _site["ann"], page.Body );
 			Assert.DoesNotContain( "Bob Baker", page.Text );
-			Assert.DoesNotContain( "Dan Archer", page.Text );
-			Assert.DoesNotContain( "Nina Archer", page.Text );
 		}
 
 		[Fact]
-		public void DetailsShowsTheProfileAssessmentsAndTrainingRecords()
+		public void AjaxSearchCountsTheResults()
+		{
+			var page = _site.SignIn( "admin" ).Get( "/SkillsRecord/AjaxSearch?term=archer&dataField=Name&organisation=" + _site["Acme Group"] + "&team=&getChildOrgs=true&teamsSearch=false&searchEmployees=true&searchContractors=true" );
+			Assert.Equal( "\"{\\\"result\\\" : 3}\"", page.Body );
+		}
+
+		[Fact]
+		public void DetailsShowsTheProfileAssessmentsTrainingRecordsAndRequirements()
 		{
 			var page = _site.SignIn( "admin" ).Get( "/SkillsRecord/Details/" + _site["ann"] );
-			Assert.Equal( HttpStatusCode.OK, page.Status );
-			Assert.Contains( "Ann Archer", page.Text );
-			Assert.Contains( "Engineer", page.Text );
-			Assert.Contains( "LS1 1AA", page.Text );
-			Assert.Contains( "Safety Self Assessment", page.Text );
+			Assert.Contains( "Ann Archer Organisation Leeds Site Job role Engineer E-mail ann@example.org Workplace postcode LS1 1AA Gender Female Date of birth 01/05/1990 NI number AB123456C CV cv.txt History Leeds Site: 01/01/2019 to now", page.Text );
+			Assert.Contains( "Safety Self Assessment SelfAssessment 02/03/2024 3 3 North Region First aid certificate Responses", page.Text );
 			Assert.DoesNotContain( "Draft Assessment", page.Text );
-			Assert.Contains( "First aid certificate", page.Text );
+			Assert.Contains( "Asbestos Course 10/01/2023 Yes Banksman", page.Text );
+			Assert.DoesNotContain( "Forklift", page.Text );
+			Assert.Contains( "Training requirements Health Manual Handling Other courses Fire Safety", page.Text );
+		}
+
+		[Fact]
+		public void PostingDetailsPagesAndSortsTrainingRecords()
+		{
+			var browser = _site.SignIn( "admin" );
+			browser.Get( "/SkillsRecord/Details/" + _site["ann"] );
+			var page = browser.Post( "/SkillsRecord/Details", "UserViewModel.Id", _site["ann"].ToString(), "pageNumberTrainingRecords", "2", "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsBy", "All",
+				"TrainingRecordsResultsViewModel.SelectedOrderTrainingRecordsByValue", "title", "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsDirectionValue", "descending" );
+			Assert.Contains( "Verified Asbestos Course", page.Text );
+			Assert.DoesNotContain( "Forklift", page.Text );
+		}
+
+		[Fact]
+		public void MySkillsRecordShowsTheSignedInUsersOwnRecord()
+		{
+			var page = _site.SignIn( "ann" ).Get( "/SkillsRecord/MySkillsRecord" );
+			Assert.Contains( "My Skills Passport Ann Archer Organisation Leeds Site", page.Text );
+			Assert.Contains( "Safety Self Assessment", page.Text );
 			Assert.Contains( "Asbestos", page.Text );
+		}
+
+		[Fact]
+		public void AssessmentResponseShowsCompetenciesCategoryAveragesAndScoresInEitherOrder()
+		{
+			var browser = _site.SignIn( "admin" );
+			var byName = browser.Get( "/SkillsRecord/AssessmentResponse?assessmentId=" + _site["Safety Self Assessment"] + "&userId=" + _site["ann"] + "&orderByType=Name&pageNumber=1" );
+			Assert.Contains( "Competency Score First aid 3 Hazard awareness 4 Reporting 2 Category Average Safety 3.5 Communication 2 Overall score: 3 (total 9) Target average: 3", byName.Text );
+			Assert.DoesNotContain( "Skills Passport", byName.Text );
+			var fields = System.Text.RegularExpressions.Regex.Matches( byName.Body, "name=\"(AssessmentViewModels[^\"]+)\" value=\"([^\"]*)\"" ).Cast<System.Text.RegularExpressions.Match>()
+				.SelectMany( m => new[] { m.Groups[1].Value, m.Groups[2].Value } ).Concat( new[] { "SelectedOrderByType", "Score" } ).ToArray();
+			var byScore = browser.Post( "/SkillsRecord/AssessmentResponse", fields );
+			Assert.Contains( "Competency Score Hazard awareness 4 First aid 3 Reporting 2", byScore.Text );
+		}
+
+		[Fact]
+		public void AddToTeamListsTheTeamsAndAddsThePersonToTheChosenOnes()
+		{
+			var browser = _site.SignIn( "admin" );
+			var page = browser.Get( "/SkillsRecord/AddToTeam?userId=" + _site["bob"] );
+			Assert.Contains( "Bob Baker (bob) Available teams Alpha Beta Add to the selected teams Teams already assigned Alpha Beta", page.Text );
+			Assert.Contains( "This user has already been assigned to all of their available teams", page.Text );
+			var added = browser.Post( "/SkillsRecord/AddToTeam", "UserId", _site["ann"].ToString(), "SelectedTeamIds", _site["Gamma"].ToString() );
+			Assert.Contains( "Added user to the selected teams", added.Text );
+			Assert.Contains( "Teams already assigned Alpha Gamma", added.Text );
+			var none = browser.Post( "/SkillsRecord/AddToTeam", "UserId", _site["ann"].ToString() );
+			Assert.Contains( "Please select at least one team before submitting", none.Text );
+		}
+
+		[Fact]
+		public void EvidenceAndCvDownloadTheStoredBytes()
+		{
+			var browser = _site.SignIn( "admin" );
+			var evidence = browser.Get( "/SkillsRecord/DownloadEvidenceFile?resourceId=" + _site["evidence"] );
+			Assert.Equal( "PDF-BYTES", evidence.Body );
+			Assert.Equal( "application/pdf", evidence.ContentType );
+			Assert.Equal( "Ann CV", browser.Get( "/SkillsRecord/DownloadFile?resourceId=" + _site["cv"] ).Body );
+		}
+
+		[Fact]
+		public void CreateEditAndDeletePagesOpenAndPostAsCoded()
+		{
+			var browser = _site.SignIn( "admin" );
+			Assert.Contains( "Create Name", browser.Get( "/SkillsRecord/Create" ).Text );
+			Assert.Contains( "Create Name", browser.Post( "/SkillsRecord/Create", "Name", "x" ).Text );
+			Assert.Contains( "Edit Name", browser.Get( "/SkillsRecord/Edit/1" ).Text );
+			Assert.Equal( "/", browser.Post( "/SkillsRecord/Edit/1", "Name", "x" ).Location );
+			Assert.Contains( "Are you sure you want to delete this?", browser.Get( "/SkillsRecord/Delete/1" ).Text );
+			Assert.Equal( "/", browser.Post( "/SkillsRecord/Delete/1" ).Location );
 		}
 	}
 }
