@@ -92,6 +92,7 @@ namespace SkillsRecord.Tests
 			Exec( "UPDATE aspnet_Membership SET IsApproved = 0 WHERE UserId = @id", "@id", ina );
 			Add( "olly", Data.User( "olly", "Olly", "Other", other ) );
 			Add( "oscar", Data.User( "oscar", "Oscar", "Other", other, "BR_SkillsPassportsAccess" ) );
+			Add( "nobody", Data.User( "nobody", "No", "Body", null ) );
 			for( var i = 1; i <= 11; i++ ) Data.User( "pat" + i, "Pat", "Page" + i.ToString( "00" ), other );
 			foreach( var contractor in new[] { "carl", "nina" } )
 			{

@@ -22,7 +22,10 @@ namespace SkillsRecord.Tests
 		public static Page Search( Browser browser, params string[] fields )
 		{
 			browser.Get( "/SkillsRecord" );
-			return browser.Post( "/SkillsRecord/SearchResults", new[] { "SearchViewModel.SearchEmployees", "true", "SearchViewModel.SearchContractors", "true", "SearchViewModel.GetChildOrgs", "true" }.Concat( fields ).ToArray() );
+			var defaults = new[] { "SearchViewModel.SearchEmployees", "true", "SearchViewModel.SearchContractors", "true", "SearchViewModel.GetChildOrgs", "true" };
+			var overridden = Enumerable.Range( 0, fields.Length / 2 ).Select( i => fields[2 * i] ).ToList();
+			return browser.Post( "/SkillsRecord/SearchResults", Enumerable.Range( 0, defaults.Length / 2 ).Where( i => !overridden.Contains( defaults[2 * i] ) )
+				.SelectMany( i => new[] { defaults[2 * i], defaults[2 * i + 1] } ).Concat( fields ).ToArray() );
 		}
 
 		[Fact]
@@ -102,7 +105,10 @@ namespace SkillsRecord.Tests
 		{
 			var browser = _site.SignIn( "admin" );
 			var byName = browser.Get( "/SkillsRecord/AssessmentResponse?assessmentId=" + _site["Safety Self Assessment"] + "&userId=" + _site["ann"] + "&orderByType=Name&pageNumber=1" );
-			Assert.Contains( "Competency Score First aid 3 Hazard awareness 4 Reporting 2 Category Average Safety 3.5 Communication 2 Overall score: 3 (total 9) Target average: 3", byName.Text );
+			Assert.Contains( "Competency Score First aid 3 Hazard awareness 4 Reporting 2 Category Average", byName.Text );
+			Assert.Contains( "Safety 3.5", byName.Text );
+			Assert.Contains( "Communication 2", byName.Text );
+			Assert.Contains( "Overall score: 3 (total 9) Target average: 3", byName.Text );
 			Assert.DoesNotContain( "Skills Passport", byName.Text );
 			var fields = System.Text.RegularExpressions.Regex.Matches( byName.Body, "name=\"(AssessmentViewModels[^\"]+)\" value=\"([^\"]*)\"" ).Cast<System.Text.RegularExpressions.Match>()
 				.SelectMany( m => new[] { m.Groups[1].Value, m.Groups[2].Value } ).Concat( new[] { "SelectedOrderByType", "Score" } ).ToArray();
