@@ -28,6 +28,14 @@ namespace SkillsRecord.Tests
 				.SelectMany( i => new[] { defaults[2 * i], defaults[2 * i + 1] } ).Concat( fields ).ToArray() );
 		}
 
+		/// <summary>Posts the training records form of a person's record with the filter, order and direction given.</summary>
+		public static Page TrainingRecords( Browser browser, System.Guid holder, string filter, string order, string direction, string page = "1" )
+		{
+			browser.Get( "/SkillsRecord/Details/" + holder );
+			return browser.Post( "/SkillsRecord/Details", "UserViewModel.Id", holder.ToString(), "pageNumberTrainingRecords", page, "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsBy", filter,
+				"TrainingRecordsResultsViewModel.SelectedOrderTrainingRecordsByValue", order, "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsDirectionValue", direction );
+		}
+
 		[Fact]
 		public void SignInLandsOnTheSearchPage()
 		{
@@ -83,10 +91,7 @@ namespace SkillsRecord.Tests
 		[Fact]
 		public void PostingDetailsPagesAndSortsTrainingRecords()
 		{
-			var browser = _site.SignIn( "admin" );
-			browser.Get( "/SkillsRecord/Details/" + _site["ann"] );
-			var page = browser.Post( "/SkillsRecord/Details", "UserViewModel.Id", _site["ann"].ToString(), "pageNumberTrainingRecords", "2", "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsBy", "All",
-				"TrainingRecordsResultsViewModel.SelectedOrderTrainingRecordsByValue", "title", "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsDirectionValue", "descending" );
+			var page = TrainingRecords( _site.SignIn( "admin" ), _site["ann"], "All", "title", "descending", "2" );
 			Assert.Contains( "Verified Asbestos Course", page.Text );
 			Assert.DoesNotContain( "Forklift", page.Text );
 		}

@@ -87,14 +87,10 @@ namespace SkillsRecord.Tests
 		[Fact]
 		public void TrainingRecordsFilterByVerifiedTypeOrUnverifiedAndOrder()
 		{
-			var browser = _site.SignIn( "admin" );
-			browser.Get( "/SkillsRecord/Details/" + _site["ann"] );
-			var unverified = browser.Post( "/SkillsRecord/Details", "UserViewModel.Id", _site["ann"].ToString(), "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsBy", "Unverified",
-				"TrainingRecordsResultsViewModel.SelectedOrderTrainingRecordsByValue", "completedDate", "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsDirectionValue", "descending" );
+			var unverified = WebJobTests.TrainingRecords( _site.SignIn( "admin" ), _site["ann"], "Unverified", "completedDate", "descending" );
 			Assert.Contains( "Verified Forklift Certificate 10/06/2023 No Electrics Course 10/05/2023 No", unverified.Text );
 			Assert.DoesNotContain( "Asbestos", unverified.Text );
-			var courses = browser.Post( "/SkillsRecord/Details", "UserViewModel.Id", _site["ann"].ToString(), "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsBy", "Course",
-				"TrainingRecordsResultsViewModel.SelectedOrderTrainingRecordsByValue", "title", "TrainingRecordsResultsViewModel.SelectedSortTrainingRecordsDirectionValue", "ascending" );
+			var courses = WebJobTests.TrainingRecords( _site.SignIn( "admin" ), _site["ann"], "Course", "title", "ascending" );
 			Assert.Contains( "Verified Asbestos Course 10/01/2023 Yes Crane Course 10/03/2023 Yes", courses.Text );
 			Assert.DoesNotContain( "Electrics", courses.Text );
 		}
