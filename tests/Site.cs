@@ -101,6 +101,10 @@ namespace SkillsRecord.Tests
 			}
 			Exec( "INSERT INTO sub_subscription VALUES (@id, @expiry)", "@id", this["carl"], "@expiry", DateTime.Now.AddYears( 1 ).ToString( "yyyy-MM-dd HH:mm:ss" ) );
 			Exec( "INSERT INTO sub_subscription VALUES (@id, '2020-01-01 00:00:00')", "@id", this["nina"] );
+			// Cora, a second contractor of the open team Alpha, is read-only at the viewer's organisation
+			var cora = Add( "cora", Data.User( "cora", "Cora", "Cole", null, "BR_Individual", "BR_MySkillsPassportAccess" ) );
+			Data.Link( site, TestData.OrganisationType, cora, TestData.UserType, "LeadOrganisation" );
+			Exec( "INSERT INTO sub_subscription VALUES (@id, @expiry); INSERT INTO acc_readOnlyUser VALUES (@org, @id)", "@id", cora, "@expiry", DateTime.Now.AddYears( 1 ).ToString( "yyyy-MM-dd HH:mm:ss" ), "@org", other );
 
 			// Teams viewed by vic: Alpha shows its members, Beta keeps them anonymous.
 			var vic = Add( "vic", Data.User( "vic", "Vic", "Viewer", other, "BR_TeamViewer" ) );
@@ -112,6 +116,7 @@ namespace SkillsRecord.Tests
 				Exec( "INSERT INTO tm_viewer VALUES (@id, @vic, @open, @open, @open)", "@id", id, "@vic", vic, "@open", open );
 				Exec( "INSERT INTO tm_teamMember VALUES (@id, @ann); INSERT INTO tm_teamMember VALUES (@id, @bob)", "@id", id, "@ann", open == 1 ? ann : lena, "@bob", bob );
 			}
+			Exec( "INSERT INTO tm_teamMember VALUES (@id, @carl); INSERT INTO tm_teamMember VALUES (@id, @cora)", "@id", this["Alpha"], "@carl", this["carl"], "@cora", cora );
 			Exec( "INSERT INTO tm_team (teamId, name, organisationId) VALUES (@id, 'Gamma', @org)", "@id", Add( "Gamma", Guid.NewGuid() ), "@org", site );
 
 			// Ann's profile
@@ -148,6 +153,10 @@ INSERT INTO ca_assessment VALUES (@a, @g, '2024-03-02 00:00:00');",
 					Exec( "INSERT INTO ca_assessmentCompetency SELECT @a, competencyId, @score FROM fm_competency WHERE name = @name", "@a", assessment, "@score", score.Item3, "@name", score.Item1 );
 				}
 			}
+			// An organisation's assessment of Ann's, submitted
+			Exec( @"INSERT INTO ca_assessmentTemplate (assessmentTemplateId, name, updated, frameworkId, organisationId, templateType) VALUES (@t, 'Induction Review', '2024-04-01 00:00:00', @f, @org, 'Organisation');
+INSERT INTO ca_assessmentGroup VALUES (@g, @t, @ann, 'Submitted'); INSERT INTO ca_assessment VALUES (@a, @g, '2024-04-02 00:00:00');",
+				"@t", Guid.NewGuid(), "@f", framework, "@org", site, "@g", Guid.NewGuid(), "@ann", ann, "@a", Guid.NewGuid() );
 			Exec( @"INSERT INTO io_resource VALUES (@r, 'certificate.pdf', 'application/pdf', CAST('PDF-BYTES' AS BLOB));
 INSERT INTO em_evidenceItem VALUES (@e, 'First aid certificate', @r);
 INSERT INTO em_evidenceResponse VALUES (@er, @a, @e);",

@@ -53,6 +53,8 @@ namespace SkillsRecord.Tests
 		{
 			var page = _site.SignIn( "admin" ).Get( "/SkillsRecord" );
 			Assert.Contains( "Acme Group -- North Region -- -- Leeds Site", page.Text );
+			Assert.Contains( "href=\"/?teamsSearch=True\">Team search</a>", page.Body );
+			Assert.Contains( "All my teams", _site.SignIn( "admin" ).Get( "/?teamsSearch=True" ).Text );
 			Assert.Contains( "name=\"__RequestVerificationToken\"", page.Body );
 			var teams = _site.SignIn( "vic" ).Get( "/SkillsRecord" );
 			Assert.Contains( "All my teams Alpha Beta", teams.Text );
@@ -102,6 +104,7 @@ namespace SkillsRecord.Tests
 			var page = _site.SignIn( "ann" ).Get( "/SkillsRecord/MySkillsRecord" );
 			Assert.Contains( "My Skills Passport Ann Archer Organisation Leeds Site", page.Text );
 			Assert.Contains( "Safety Self Assessment", page.Text );
+			Assert.Single( System.Text.RegularExpressions.Regex.Matches( page.Text, "Induction Review" ).Cast<System.Text.RegularExpressions.Match>() );
 			Assert.Contains( "Asbestos", page.Text );
 		}
 

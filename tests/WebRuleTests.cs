@@ -44,7 +44,7 @@ namespace SkillsRecord.Tests
 		public void TeamSearchShowsVisibleMembersAndNamesAnonymousOnesOnlyWithinTheirTeam()
 		{
 			var allTeams = WebJobTests.Search( _site.SignIn( "vic" ), "TeamsSearch", "true", "SearchViewModel.SelectedTeam", "" );
-			Assert.Contains( "2 result(s) Name Organisation Type Ann Archer Leeds Site Employee Bob Baker North Region Employee", allTeams.Text );
+			Assert.Contains( "4 result(s) Name Organisation Type Ann Archer Leeds Site Employee Bob Baker North Region Employee Carl Archer Leeds Site Contractor Cora Cole Leeds Site Contractor (read only)", allTeams.Text );
 			var anonymous = WebJobTests.Search( _site.SignIn( "vic" ), "TeamsSearch", "true", "SearchViewModel.SelectedTeam", _site["Beta"].ToString() );
 			Assert.Contains( "1 result(s) Name Organisation Type Skills Passport Holder 1 North Region", anonymous.Text );
 			Assert.DoesNotContain( "Bob Baker", anonymous.Text );
@@ -74,7 +74,8 @@ namespace SkillsRecord.Tests
 			Assert.Contains( "Safety Self Assessment", throughOpenTeam.Text );
 			Assert.Contains( "Training records", throughOpenTeam.Text );
 			var throughClosedTeam = Details( "vic", "lena", "?teams=true" );
-			Assert.Contains( "Lena Lind", throughClosedTeam.Text );
+			Assert.Contains( "Skills Passport Holder", throughClosedTeam.Text );
+			Assert.DoesNotContain( "Lena Lind", throughClosedTeam.Text );
 			Assert.DoesNotContain( "E-mail", throughClosedTeam.Text );
 			Assert.DoesNotContain( "Competency assessments", throughClosedTeam.Text );
 			Assert.DoesNotContain( "Training records", throughClosedTeam.Text );

@@ -570,6 +570,7 @@ namespace SkillsRecord.Controllers
 					if( assessmentViewModel.Assessments != null && assessmentViewModel.Assessments.Any() && assessmentViewModel.Assessments[0].AssessmentTemplate.Type.Equals( AssessmentTemplate.AssessmentTemplateType.Organisation ) )
 					{
 						sortedViewModels.Add( assessmentViewModel );
+						continue;
 					}
 					var viewmodelBelongsToOrg = assessmentViewModel.CreatedByOrganisation != null;
 					if( viewmodelBelongsToOrg )
@@ -1143,10 +1144,10 @@ where um.metaValue is null {0} {1}
 
 				if( userIsAnIndividualContractor )
 				{
-					user = user ?? UsersProvider.GetById( userViewModel.Id );
+					var contractor = user ?? UsersProvider.GetById( userViewModel.Id );
 					userViewModel.IsAnIndividualContractor = true;
 					userViewModel.LeadOrganisation = GetIndividualContractorLeadOrganisation( userViewModel );
-					userViewModel.IsReadOnly = ContractorIsReadonlyForOrg( user, adminsOrg );
+					userViewModel.IsReadOnly = ContractorIsReadonlyForOrg( contractor, adminsOrg );
 				}
 			}
 			return userViewModels;
