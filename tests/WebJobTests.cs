@@ -51,11 +51,12 @@ namespace SkillsRecord.Tests
 		[Fact]
 		public void SearchPageOffersTheOrganisationAndItsChildrenTheirTeamsToTeamViewersAndSendsOthersToTheirRecord()
 		{
-			var page = _site.SignIn( "admin" ).Get( "/SkillsRecord" );
+			var admin = _site.SignIn( "admin" );
+			var page = admin.Get( "/SkillsRecord" );
 			Assert.Contains( "Acme Group -- North Region -- -- Leeds Site", page.Text );
 			Assert.Contains( "href=\"/?teamsSearch=True\">Team search</a>", page.Body );
-			Assert.Contains( "All my teams", _site.SignIn( "admin" ).Get( "/?teamsSearch=True" ).Text );
 			Assert.Contains( "name=\"__RequestVerificationToken\"", page.Body );
+			Assert.Contains( "All my teams", admin.Get( "/?teamsSearch=True" ).Text );
 			var teams = _site.SignIn( "vic" ).Get( "/SkillsRecord" );
 			Assert.Contains( "All my teams Alpha Beta", teams.Text );
 			Assert.DoesNotContain( "Acme Group", teams.Text );
