@@ -172,13 +172,14 @@ VALUES (@id, @name, @done, @type, @done, @ann, @verified, @org)", "@id", Guid.Ne
 			}
 			Exec( @"INSERT INTO ev_evidenceRecord (evidenceRecordId, name, recordType, ownerId, organisationId) VALUES (@id, 'Elsewhere', 'Course', @ann, @org)", "@id", Guid.NewGuid(), "@ann", ann, "@org", other );
 
-			// Courses: one of Leeds Site in a training category, one of the top organisation
+			// Courses: one of Leeds Site in two training categories, one of the top organisation
 			var trainingCourses = Guid.NewGuid();
 			var health = Guid.NewGuid();
 			Exec( @"INSERT INTO ct_category (categoryId, name) VALUES (@tc, 'Training Courses'); INSERT INTO ct_category VALUES (@h, 'Health', @tc);
 INSERT INTO cour_course (courseId, title, organisationId) VALUES (@c1, 'Manual Handling', @site); INSERT INTO cour_course (courseId, title, organisationId) VALUES (@c2, 'Fire Safety', @top);",
 				"@tc", trainingCourses, "@h", health, "@c1", Add( "Manual Handling", Guid.NewGuid() ), "@site", site, "@c2", Guid.NewGuid(), "@top", top );
-			Data.Link( this["Manual Handling"], typeof( SYNEMEX.Courses.Domain.Course ).AssemblyQualifiedName, health, typeof( SYNEMEX.Categories.Domain.Category ).AssemblyQualifiedName, "CourseToCategory" );
+			foreach( var category in new[] { health, trainingCourses } )
+				Data.Link( this["Manual Handling"], typeof( SYNEMEX.Courses.Domain.Course ).AssemblyQualifiedName, category, typeof( SYNEMEX.Categories.Domain.Category ).AssemblyQualifiedName, "CourseToCategory" );
 		}
 	}
 

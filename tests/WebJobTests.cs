@@ -123,6 +123,7 @@ namespace SkillsRecord.Tests
 				.SelectMany( m => new[] { m.Groups[1].Value, m.Groups[2].Value } ).Concat( new[] { "SelectedOrderByType", "Score" } ).ToArray();
 			var byScore = browser.Post( "/SkillsRecord/AssessmentResponse", fields );
 			Assert.Contains( "Competency Score Hazard awareness 4 First aid 3 Reporting 2", byScore.Text );
+			Assert.Equal( "/", _site.SignIn( "oscar" ).Get( "/SkillsRecord/AssessmentResponse?assessmentId=" + _site["Safety Self Assessment"] + "&userId=" + _site["ann"] + "&orderByType=Name&pageNumber=1" ).Location );
 		}
 
 		[Fact]
@@ -137,16 +138,25 @@ namespace SkillsRecord.Tests
 			Assert.Contains( "Teams already assigned Alpha Gamma", added.Text );
 			var none = browser.Post( "/SkillsRecord/AddToTeam", "UserId", _site["ann"].ToString() );
 			Assert.Contains( "Please select at least one team before submitting", none.Text );
+			Assert.Equal( HttpStatusCode.InternalServerError, _site.SignIn( "admin" ).Post( "/SkillsRecord/AddToTeam", "UserId", _site["bob"].ToString(), "SelectedTeamIds", _site["Gamma"].ToString() ).Status );
+			var olly = _site.SignIn( "olly" );
+			olly.Get( "/SkillsRecord/AddToTeam?userId=" + _site["bob"] );
+			Assert.Equal( "/", olly.Post( "/SkillsRecord/AddToTeam", "UserId", _site["bob"].ToString(), "SelectedTeamIds", _site["Gamma"].ToString() ).Location );
 		}
 
 		[Fact]
 		public void EvidenceAndCvDownloadTheStoredBytes()
 		{
 			var browser = _site.SignIn( "admin" );
-			var evidence = browser.Get( "/SkillsRecord/DownloadEvidenceFile?resourceId=" + _site["evidence"] );
+			var links = System.Text.RegularExpressions.Regex.Matches( browser.Get( "/SkillsRecord/Details/" + _site["ann"] ).Body, "class=\"(?:evidence|cv)\" href=\"([^\"]+)\"" ).Cast<System.Text.RegularExpressions.Match>()
+				.Select( m => WebUtility.HtmlDecode( m.Groups[1].Value ) ).OrderBy( link => link ).ToList();
+			var evidence = browser.Get( links[0] );
 			Assert.Equal( "PDF-BYTES", evidence.Body );
 			Assert.Equal( "application/pdf", evidence.ContentType );
-			Assert.Equal( "Ann CV", browser.Get( "/SkillsRecord/DownloadFile?resourceId=" + _site["cv"] ).Body );
+			Assert.Equal( "Ann CV", browser.Get( links[1] ).Body );
+			var other = _site.SignIn( "oscar" );
+			Assert.Empty( other.Get( links[1] ).Bytes );
+			Assert.Empty( other.Get( links[0] ).Bytes );
 		}
 
 		[Fact]

@@ -56,6 +56,7 @@ namespace SkillsRecord.Tests
 			var browser = _site.SignIn( "oscar" );
 			Assert.Equal( "/", browser.Get( "/SkillsRecord/Details/" + _site["ann"] ).Location );
 			Assert.Contains( "Sorry, You do not have permission to access that Skills Passport", browser.Get( "/" ).Text );
+			Assert.Equal( "/", browser.Post( "/SkillsRecord/Details", "UserViewModel.Id", _site["ann"].ToString() ).Location );
 			Assert.Equal( "/", Details( "admin", "ina" ).Location );
 			browser = _site.SignIn( "admin" );
 			Assert.Equal( "/", browser.Get( "/SkillsRecord/Details/" + _site["nina"] ).Location );

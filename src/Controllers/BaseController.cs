@@ -2261,9 +2261,9 @@ order by UpTree.Level desc
 		/// </param>
 		/// <returns>
 		/// </returns>
-		public void DownloadFile( Guid resourceId )
+		public void DownloadFile( Guid resourceId, Guid userId, bool teams = false )
 		{
-			if( resourceId != Guid.Empty )
+			if( resourceId != Guid.Empty && RecordShowsResource( resourceId, userId, teams ) )
 			{
 				var resource = Resource.GetById( resourceId );
 				if( resource != null )
@@ -2272,6 +2272,14 @@ order by UpTree.Level desc
 
 				}
 			}
+		}
+
+		/// <summary>
+		/// Whether the person's record, as the signed-in user is shown it, links to the resource; the controller that shows records tells.
+		/// </summary>
+		protected virtual bool RecordShowsResource( Guid resourceId, Guid userId, bool teams )
+		{
+			return false;
 		}
 
 		/// <summary>

@@ -226,7 +226,12 @@ namespace SkillsRecord.Controllers {
             // Training Requirements Tab
             SetUpRequirementsTab(rvm);
 
-            return View("Details", rvm);
+            if (userBelongsToAdminsOrg || rvm.TeamView || rvm.BelongsToCurrentUser || rvm.UserViewModel.OrgIsLeadOrg || rvm.UserViewModel.IsReadOnly)
+            {
+                return View("Details", rvm);
+            }
+            TempData["ErrorMessage"] = "Sorry, You do not have permission to access that Skills Passport";
+            return RedirectToAction("Index");
         }
 
         private void SetUpRequirementsTab(SkillsRecordResultsViewModel skillsRecordResultsViewModel)
@@ -412,7 +417,7 @@ namespace SkillsRecord.Controllers {
         {
             if (applyVisibilityRules)
             {
-                if (UserIsExternalViewerOnly(user) || !userBelongsToAdminsOrg)
+                if (UserIsExternalViewerOnly(adminUser) || !userBelongsToAdminsOrg)
                 {
                     viewModel = SetVisibilityRules(viewModel);
                 }
@@ -438,6 +443,10 @@ namespace SkillsRecord.Controllers {
 
         public ActionResult AssessmentResponse(Guid assessmentId, Guid userId, SkillsRecordResultsViewModel.OrderByType orderByType, int pageNumber, bool teams = false)
         {
+            if (VisibleRecord(userId, teams) == null)
+            {
+                return RedirectToAction("Index");
+            }
             SkillsRecordResultsViewModel rvm = new SkillsRecordResultsViewModel();
 
             rvm.PageNumber = pageNumber;
@@ -448,7 +457,7 @@ namespace SkillsRecord.Controllers {
             rvm.UserOrganisation = OrganisationsProvider.GetUsersOrganisation(user);
 
             bool userBelongsToAdminsOrg = UserBelongsToAdminsOrg(userId, rvm.CurrentAdminUser);
-            rvm = SetVisibilitySettingsIfRequired(rvm, teams, user, rvm.CurrentAdminUser, userBelongsToAdminsOrg);
+            rvm = SetVisibilitySettingsIfRequired(rvm, teams || !rvm.UserViewModel.IsAnIndividualContractor, user, rvm.CurrentAdminUser, userBelongsToAdminsOrg);
             if (!rvm.UserViewModel.IsAnIndividualContractor)
             {
                 rvm = CheckContentSettingsStatuses(rvm);
@@ -609,9 +618,14 @@ namespace SkillsRecord.Controllers {
             return View(availableTeamsViewModel);
         }
 
-        [HttpPost]
+        [HttpPost, ValidateAntiForgeryToken]
         public ActionResult AddToTeam(AddToTeamViewModel viewModel)
         {
+            if (!(User.IsInRole(AllowedRoleForSearching) || User.IsInRole(TeamViewerRole)) || UserIsExternalViewerOnly(SYNEMEX.PDL.Users.Domain.User.GetByUserName(this.User.Identity.Name)))
+            {
+                TempData["ErrorMessage"] = "Sorry, You do not have permission to add users to teams";
+                return RedirectToAction("Index");
+            }
             // Add teams
             if (viewModel.SelectedTeamIds != null)
             {
@@ -651,9 +665,9 @@ namespace SkillsRecord.Controllers {
             return foundTeams;
         }
 
-        public void DownloadEvidenceFile(Guid resourceId)
+        public void DownloadEvidenceFile(Guid resourceId, Guid userId, bool teams = false)
         {
-            if (resourceId != Guid.Empty)
+            if (resourceId != Guid.Empty && RecordShowsResource(resourceId, userId, teams))
             {
                 Resource evidenceResource = Resource.GetById(resourceId);
                 MemoryStream stream = new MemoryStream(evidenceResource.FileDataBytes);
@@ -667,6 +681,28 @@ namespace SkillsRecord.Controllers {
             }
         }
         
+        /// <summary>
+        /// The person's record as the signed-in user is shown it: their own record, or what Details shows; null where Details refuses it.
+        /// </summary>
+        private SkillsRecordResultsViewModel VisibleRecord(Guid userId, bool teams)
+        {
+            User currentUser = SYNEMEX.PDL.Users.Domain.User.GetByUserName(this.User.Identity.Name);
+            ViewResult record = (currentUser != null && userId.Equals(currentUser.Id) ? MySkillsRecord() : Details(userId.ToString(), teams)) as ViewResult;
+            return record == null ? null : record.Model as SkillsRecordResultsViewModel;
+        }
+
+        /// <summary>
+        /// Whether the person's record, as the signed-in user is shown it, links to the resource: the CV of the profile, or evidence of any of its assessments.
+        /// </summary>
+        protected override bool RecordShowsResource(Guid resourceId, Guid userId, bool teams)
+        {
+            NumCompetencyRecordsToDisplay = int.MaxValue;
+            SkillsRecordResultsViewModel record = VisibleRecord(userId, teams);
+            return record != null
+                   && ((record.Profiles && record.UserViewModel.Cv != null && resourceId.Equals(record.UserViewModel.Cv.Id))
+                       || (record.CanViewAssessments && record.AssessmentViewModels.Any(assessment => assessment.EvidenceItems != null && assessment.EvidenceItems.Any(item => resourceId.Equals(item.ResourceId)))));
+        }
+
         private SkillsRecordResultsViewModel SetVisibilityRules(SkillsRecordResultsViewModel viewModel)
         {
             User user = viewModel.CurrentAdminUser;
@@ -736,7 +772,7 @@ namespace SkillsRecord.Controllers {
         protected List<BasicCourse> GetAvailableBasicCoursesForUser(Guid userId)
         {
            
-            Dictionary<Guid, string> dictCourseToCategory = GetCourseToCategories().ToDictionary(category => category.CourseId, category => category.CategoryName);
+            Dictionary<Guid, string> dictCourseToCategory = GetCourseToCategories().DistinctBy(category => category.CourseId).ToDictionary(category => category.CourseId, category => category.CategoryName);
 
             List<Course> coursesForOrganisation = TrainingCoursesProvider.GetCoursesForUsersOrganisation(userId);
 
@@ -783,6 +819,7 @@ FROM         tbl_relationshipLinks INNER JOIN
                       ct_category ON tbl_relationshipLinks.targetObjectID = ct_category.categoryId
 WHERE     (tbl_relationshipLinks.linkName LIKE 'CourseToCategory')
 ";
+                using (command)
                 using (var courseCategoryLinks = command.ExecuteReader())
                 {
                     while (courseCategoryLinks.Read())
