@@ -182,7 +182,7 @@ namespace SkillsRecord.Controllers {
                     // Training Requirements Tab
                     SetUpRequirementsTab(viewModel);
 
-                    if (userBelongsToAdminsOrg || viewModel.TeamView || viewModel.BelongsToCurrentUser || viewModel.UserViewModel.OrgIsLeadOrg || viewModel.UserViewModel.IsReadOnly)
+                    if (MayViewRecord(viewModel, userBelongsToAdminsOrg))
                     {
                         ViewBag.Heading = Localisable.SkillsRecord_Term;
                         return View(rvm);
@@ -193,6 +193,11 @@ namespace SkillsRecord.Controllers {
                 return Redirect("/");
             }
             return RedirectToAction("MySkillsRecord");
+        }
+
+        private bool MayViewRecord(SkillsRecordResultsViewModel viewModel, bool userBelongsToAdminsOrg)
+        {
+            return userBelongsToAdminsOrg || viewModel.TeamView || viewModel.BelongsToCurrentUser || viewModel.UserViewModel.OrgIsLeadOrg || viewModel.UserViewModel.IsReadOnly;
         }
 
         private SkillsRecordResultsViewModel CheckContentSettingsStatuses(SkillsRecordResultsViewModel viewModel)
@@ -226,7 +231,7 @@ namespace SkillsRecord.Controllers {
             // Training Requirements Tab
             SetUpRequirementsTab(rvm);
 
-            if (userBelongsToAdminsOrg || rvm.TeamView || rvm.BelongsToCurrentUser || rvm.UserViewModel.OrgIsLeadOrg || rvm.UserViewModel.IsReadOnly)
+            if (MayViewRecord(rvm, userBelongsToAdminsOrg))
             {
                 return View("Details", rvm);
             }
