@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using System.Web.Mvc;
 using SYNEMEX.Courses.Domain;
@@ -303,10 +302,9 @@ namespace SkillsRecord.Controllers
 				try
 				{
 					var allEvidenceItems = EvidenceManagerContext.GetAllEvidenceItems();
-					var evidenceResponse1 = evidenceResponse;
 					foreach( var evidenceItem in allEvidenceItems )
 					{
-						if( evidenceItem.Id.Equals( evidenceResponse1.EvidenceId ) )
+						if( evidenceItem.Id.Equals( evidenceResponse.EvidenceId ) )
 						{
 							evidenceItems.Add( evidenceItem );
 						}
@@ -889,11 +887,7 @@ namespace SkillsRecord.Controllers
 			var pagenumber = searchResultsViewModel.PageNumber;
 			if( userViewModels.Any() )
 			{
-				var users = userViewModels;
-
-                var usersToArray = users.ToArray();
-
-                var sortedUserViewModels = SortSearchResults(usersToArray.ToList(), searchResultsViewModel.SearchViewModel);
+				var sortedUserViewModels = SortSearchResults(userViewModels.ToList(), searchResultsViewModel.SearchViewModel);
 
 				var selectedTeam = searchResultsViewModel.SearchViewModel.SelectedTeam;
 				
@@ -939,8 +933,7 @@ namespace SkillsRecord.Controllers
 				searchResultsViewModel.TotalResults = sortedUserViewModels.Count;
 			}
 
-			var usersByUserName = User.Identity.Name;
-			var user = SYNEMEX.PDL.Users.Domain.User.GetByUserName( usersByUserName );
+			var user = SYNEMEX.PDL.Users.Domain.User.GetByUserName( User.Identity.Name );
 			searchResultsViewModel.SearchViewModel.OrganisationsForUser = OrganisationsProvider.GetOrganisationAndChildrenForUser( user );
 			searchResultsViewModel.SearchViewModel.SetOrganisationsSelectList();
 			searchResultsViewModel.SearchViewModel.TeamsForUser = TeamsProvider.GetTeamsForViewerUser( user );
@@ -1778,8 +1771,7 @@ where um.metaValue is null {0} {1}
 			}
 			else
 			{
-				var usersByUserName = User.Identity.Name;
-				var user = SYNEMEX.PDL.Users.Domain.User.GetByUserName( usersByUserName );
+				var user = SYNEMEX.PDL.Users.Domain.User.GetByUserName( User.Identity.Name );
 				var organisationAndChildrenForUser = OrganisationsProvider.GetOrganisationAndChildrenForUser( user );
 
 				if( viewModel.SearchViewModel.OrganisationsForUser == null )
@@ -2291,15 +2283,11 @@ order by UpTree.Level desc
 		/// </returns>
 		public void DownloadFileByResource( Resource resource )
 		{
-			var bit = new MemoryStream( resource.FileDataBytes );
-
-			var data = bit.ToArray();
-
 			Response.Buffer = true;
 			Response.Clear();
 			Response.ContentType = resource.FileType;
 			Response.AddHeader( "content-disposition", "attachment; filename=" + resource.FileName );
-			Response.BinaryWrite( data );
+			Response.BinaryWrite( resource.FileDataBytes );
 			Response.Flush();
 		}
 

@@ -2,7 +2,6 @@ namespace SkillsRecord.Controllers {
     using System;
     using System.Collections.Generic;
     using System.Configuration;
-    using System.IO;
     using System.Linq;
     using System.Reflection;
     using System.Web.Mvc;
@@ -675,13 +674,11 @@ namespace SkillsRecord.Controllers {
             if (resourceId != Guid.Empty && RecordShowsResource(resourceId, userId, teams))
             {
                 Resource evidenceResource = Resource.GetById(resourceId);
-                MemoryStream stream = new MemoryStream(evidenceResource.FileDataBytes);
-                byte[] input = stream.ToArray();
                 Response.Buffer = true;
                 Response.Clear();
                 Response.ContentType = evidenceResource.FileType;
                 Response.AddHeader("content-disposition", "attachment; filename=" + evidenceResource.FileName);
-                Response.BinaryWrite(input);
+                Response.BinaryWrite(evidenceResource.FileDataBytes);
                 Response.Flush();
             }
         }
@@ -866,8 +863,7 @@ WHERE     (tbl_relationshipLinks.linkName LIKE 'CourseToCategory')
                 return null;
             }
 
-            var p = GetParents(organisation, organisation.GetTopLevelParent<Organisation>().Id.GetValueOrDefault());
-            return p.ToList();
+            return GetParents(organisation, organisation.GetTopLevelParent<Organisation>().Id.GetValueOrDefault()).ToList();
         }
 
         public List<Organisation> GetParents(Guid organisation, Guid topLevelOrgId)

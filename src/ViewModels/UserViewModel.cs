@@ -101,7 +101,7 @@ namespace SkillsRecord.ViewModels
                 // The gender is looked up once and cached. A value assigned through the setter
                 // always wins over the stored individual.
                 if (!_gender.HasValue)
-                    _gender = (Sex)(Individual?.Gender ?? 0);
+                    _gender = Individual?.Gender ?? Sex.NotKnown;
                 return _gender.Value;
             }
             set { _gender = value; }
