@@ -757,11 +757,11 @@ namespace SkillsRecord.Controllers
 		/// </returns>
 		private string GetJobRole( User user )
 		{
-			var jrController = new JobRoleDao();
+			var jobRoleDao = new JobRoleDao();
 
-			var jr = jrController.GetJobRoleForUser( user.Id.GetValueOrDefault() );
+			var jobRole = jobRoleDao.GetJobRoleForUser( user.Id.GetValueOrDefault() );
 
-			return jr != null ? jr.Name : string.Empty;
+			return jobRole != null ? jobRole.Name : string.Empty;
 		}
 
 		/// <summary>
@@ -1420,7 +1420,7 @@ where um.metaValue is null {0} {1}
 		}
 
 		/// <summary>
-		/// Finishes the setting up of the output data for the SkillsRecordResultsViewModel, including pagination setup and the SkillsRecordDetaisl.
+		/// Finishes the setting up of the output data for the SkillsRecordResultsViewModel, including pagination setup and the SkillsRecord details.
 		/// </summary>
 		/// <param name="viewModel">
 		/// </param>
@@ -1784,7 +1784,7 @@ where um.metaValue is null {0} {1}
 		}
 
 		/// <summary>
-		/// Teamses the search.
+		/// Sets and returns the teams to search: the selected team, or else the teams passed in.
 		/// </summary>
 		/// <param name="viewModel">The view model.</param>
 		/// <param name="teamsForUser">The teams user.</param>
@@ -1861,7 +1861,7 @@ where um.metaValue is null {0} {1}
 		#region Organisation/SQL Search
 
 		/// <summary>
-		/// Returns the First Level SQl Parent Organisation. e.g. if there is 10000->10001->10002, if we pass 10002 in
+		/// Returns the First Level SQL Parent Organisation. e.g. if there is 10000->10001->10002, if we pass 10002 in
 		/// this method will return the Relationship Link 'TopLevelParent' value for 10002 if it exists (10000). otherwise we use the hierarchical model to find the
 		/// first org upwards until we find (10000) and supply this.
 		/// </summary>
@@ -1874,7 +1874,7 @@ where um.metaValue is null {0} {1}
 		{
 			if( organisation != null )
 			{
-				_childOfParent = GetFirstLevelSQlParentOrganisation( organisation );
+				_childOfParent = GetFirstLevelSqlParentOrganisation( organisation );
 				return _childOfParent;
 			}
 
@@ -1882,13 +1882,13 @@ where um.metaValue is null {0} {1}
 		}
 
 		/// <summary>
-		/// Gets the first level sQL parent organisation.
+		/// Gets the first level SQL parent organisation.
 		/// </summary>
 		/// <param name="organisation">
 		/// </param>
 		/// <returns>
 		/// </returns>
-		private Organisation GetFirstLevelSQlParentOrganisation( Organisation organisation )
+		private Organisation GetFirstLevelSqlParentOrganisation( Organisation organisation )
 		{
 			var topLevel = new Organisation();
 
@@ -1940,8 +1940,8 @@ order by UpTree.Level desc
 
 		protected SkillsRecordResultsViewModel AddTrainingRecordsForUserToViewModel( SkillsRecordResultsViewModel viewModel )
 		{
-			var userController = viewModel.UserViewModel;
-			var user = userController.User;
+			var userViewModel = viewModel.UserViewModel;
+			var user = userViewModel.User;
 
 			var organisation = viewModel.Organisation;
 			var topLevelOrg = GetFirstLevelParentOrganisation( organisation );

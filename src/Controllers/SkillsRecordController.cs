@@ -582,8 +582,8 @@ namespace SkillsRecord.Controllers {
                         availableTeamsViewModel.AvailableTeams = TeamsProvider.RemoveIndividualPoolTeam(availableTeamsViewModel.AvailableTeams);
 
                         // Remove duplicates
-                        IEnumerable<Team> duplicates = availableTeamsViewModel.AvailableTeams.DistinctBy(team => team.TeamId);
-                        availableTeamsViewModel.AvailableTeams = duplicates.ToList();
+                        IEnumerable<Team> distinctTeams = availableTeamsViewModel.AvailableTeams.DistinctBy(team => team.TeamId);
+                        availableTeamsViewModel.AvailableTeams = distinctTeams.ToList();
 
                         availableTeamsViewModel.AvailableTeamsAsSelectList =
                             (availableTeamsViewModel.AvailableTeams.Select(
@@ -597,7 +597,7 @@ namespace SkillsRecord.Controllers {
 
         public ActionResult AddToTeam(Guid userId)
         {
-            // Available Teamss
+            // Available Teams
             AddToTeamViewModel availableTeamsViewModel = GetAddToTeamViewModel(userId);
 
             if (availableTeamsViewModel.AvailableTeams != null)
@@ -806,10 +806,10 @@ namespace SkillsRecord.Controllers {
         {
             List<CourseToCategoryLink> categoryLinks = new List<CourseToCategoryLink>();
 
-            using (SkillsRecordContext record = new SkillsRecordContext())
+            using (SkillsRecordContext context = new SkillsRecordContext())
             {
-                System.Data.Common.DbCommand command = record.Database.Connection.CreateCommand();
-                command.Connection = record.Database.Connection;
+                System.Data.Common.DbCommand command = context.Database.Connection.CreateCommand();
+                command.Connection = context.Database.Connection;
                 if (command.Connection.State != System.Data.ConnectionState.Open)
                 {
                     command.Connection.Open();

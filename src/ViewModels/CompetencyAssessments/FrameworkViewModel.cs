@@ -146,9 +146,9 @@ namespace SkillsRecord.ViewModels.CompetencyAssessments
                     // runs.
                     if (CompetencyViewModels != null && CompetencyViewModels.Any())
                     {                                                
-                        foreach (var compentencyViewModel in CompetencyViewModels)
+                        foreach (var competencyViewModel in CompetencyViewModels)
                         {                            
-                            var filledInCompetencyView = SetupCategoryForViewModel(compentencyViewModel);
+                            var filledInCompetencyView = SetupCategoryForViewModel(competencyViewModel);
                             var category = Category.GetById(filledInCompetencyView.CategoryId);
 
                             string competencyCategoryName = "Unknown Category";
