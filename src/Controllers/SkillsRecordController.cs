@@ -674,12 +674,7 @@ namespace SkillsRecord.Controllers {
             if (resourceId != Guid.Empty && RecordShowsResource(resourceId, userId, teams))
             {
                 Resource evidenceResource = Resource.GetById(resourceId);
-                Response.Buffer = true;
-                Response.Clear();
-                Response.ContentType = evidenceResource.FileType;
-                Response.AddHeader("content-disposition", "attachment; filename=" + evidenceResource.FileName);
-                Response.BinaryWrite(evidenceResource.FileDataBytes);
-                Response.Flush();
+                DownloadFileByResource(evidenceResource);
             }
         }
         
